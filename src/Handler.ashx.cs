@@ -19,7 +19,7 @@ namespace CurrentRate
         {
             context.Response.ContentType = "text/plain";
             decimal rate = GetRateByCountryNo("AUD");
-            decimal intUserInput = 0;
+            decimal userInput = 0;
             string strResponse = "";
             if (rate == 0)
             {
@@ -31,23 +31,23 @@ namespace CurrentRate
                 try
                 {
                     ReturnModel returnModel = new ReturnModel();
-                    intUserInput = Convert.ToDecimal(context.Request["amount"]);
-                    if (intUserInput > 0 && intUserInput <= 1000)
+                    userInput = Convert.ToDecimal(context.Request["amount"]);
+                    if (userInput > 0 && userInput <= 1000)
                     {
                         returnModel.Rate = Math.Round(rate - Convert.ToDecimal(0.6), 2);
-                        returnModel.Result = Math.Round(intUserInput / returnModel.Rate, 2);
+                        returnModel.Result = Math.Round(userInput / returnModel.Rate, 2);
                         returnModel.ServerCharge = Math.Round(returnModel.Result * Convert.ToDecimal(0.05), 2);
                     }
-                    else if (intUserInput > 1000 && intUserInput <= 5000)
+                    else if (userInput > 1000 && userInput <= 5000)
                     {
                         returnModel.Rate = Math.Round(rate - Convert.ToDecimal(0.4), 2);
-                        returnModel.Result = Math.Round(intUserInput / returnModel.Rate, 2);
+                        returnModel.Result = Math.Round(userInput / returnModel.Rate, 2);
                         returnModel.ServerCharge = Math.Round(returnModel.Result * Convert.ToDecimal(0.05), 2);
                     }
-                    else if (intUserInput > 5000)
+                    else if (userInput > 5000)
                     {
                         returnModel.Rate = Math.Round(rate - Convert.ToDecimal(0.3), 2);
-                        returnModel.Result = Math.Round(intUserInput / returnModel.Rate, 2);
+                        returnModel.Result = Math.Round(userInput / returnModel.Rate, 2);
                         returnModel.ServerCharge = Math.Round(returnModel.Result * Convert.ToDecimal(0.05), 2);
                     }
                     strResponse = ToJson(returnModel);
@@ -129,9 +129,9 @@ namespace CurrentRate
                 DataRow dr = dt.NewRow();
                 for (int i = 0; i < 7; i++)
                 {
-                    HtmlNodeCollection tdRateRows = trRow.SelectNodes("td");
+                    HtmlNodeCollection tdRateCells = trRow.SelectNodes("td");
                     // 字段值中的 "&nbsp;" 替换为 " "
-                    dr[i] = tdRateRows[i].InnerText.Replace("&nbsp;", " ");
+                    dr[i] = tdRateCells[i].InnerText.Replace("&nbsp;", " ");
                 }
                 dt.Rows.Add(dr);
             }
