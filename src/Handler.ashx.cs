@@ -34,21 +34,21 @@ namespace CurrentRate
                     userInput = Convert.ToDecimal(context.Request["amount"]);
                     if (userInput > 0 && userInput <= 1000)
                     {
-                        returnModel.Rate = Math.Round(rate - Convert.ToDecimal(0.6), 2);
+                        returnModel.Rate = Math.Round(rate - 0.6m, 2);
                         returnModel.Result = Math.Round(userInput / returnModel.Rate, 2);
-                        returnModel.ServerCharge = Math.Round(returnModel.Result * Convert.ToDecimal(0.05), 2);
+                        returnModel.ServerCharge = Math.Round(returnModel.Result * 0.05m, 2);
                     }
                     else if (userInput > 1000 && userInput <= 5000)
                     {
-                        returnModel.Rate = Math.Round(rate - Convert.ToDecimal(0.4), 2);
+                        returnModel.Rate = Math.Round(rate - 0.4m, 2);
                         returnModel.Result = Math.Round(userInput / returnModel.Rate, 2);
-                        returnModel.ServerCharge = Math.Round(returnModel.Result * Convert.ToDecimal(0.05), 2);
+                        returnModel.ServerCharge = Math.Round(returnModel.Result * 0.05m, 2);
                     }
                     else if (userInput > 5000)
                     {
-                        returnModel.Rate = Math.Round(rate - Convert.ToDecimal(0.3), 2);
+                        returnModel.Rate = Math.Round(rate - 0.3m, 2);
                         returnModel.Result = Math.Round(userInput / returnModel.Rate, 2);
-                        returnModel.ServerCharge = Math.Round(returnModel.Result * Convert.ToDecimal(0.05), 2);
+                        returnModel.ServerCharge = Math.Round(returnModel.Result * 0.05m, 2);
                     }
                     strResponse = ToJson(returnModel);
                 }
