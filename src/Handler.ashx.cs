@@ -127,7 +127,7 @@ namespace CurrentRate
             foreach (HtmlNode trRow in trRateRows)
             {
                 DataRow dr = dt.NewRow();
-                for (int i = 0; i < 7; i++)
+                for (int i = 0; i < dt.Columns.Count; i++)
                 {
                     HtmlNodeCollection tdRateCells = trRow.SelectNodes("td");
                     // 字段值中的 "&nbsp;" 替换为 " "
